@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GALLANIX.MQ.Base;
 using XmlManagedMsg;
-using ApiMsg = PushNotification;
-using AppMsg = App;
-using CvEntitiesMsg = CvEntities;
 using SystemMsg = System;
 
 namespace GALLANIX.MQ.Processor

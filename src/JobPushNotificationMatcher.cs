@@ -4,9 +4,6 @@ using System.Linq;
 using GALLANIX.MQ.Base;
 using XmlManagedMsg;
 
-using ApiMsg = PushNotification;
-using JobManagerMsg = JobManager;
-using EntityMsg = CvEntities;
 using SystemMsg = System;
 
 namespace GALLANIX.MQ.Processor

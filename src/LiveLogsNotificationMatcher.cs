@@ -4,8 +4,6 @@ using System.Linq;
 using GALLANIX.MQ.Base;
 using XmlManagedMsg;
 
-using ApiMsg = PushNotification;
-using AppMsg = App;
 using SystemMsg = System;
 
 

@@ -1,5 +1,3 @@
-using ApiMsg=PushNotification;
-using AppMsg=App;
 
 namespace GALLANIX.MQ.Processor
 {
