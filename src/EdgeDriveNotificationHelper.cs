@@ -53,9 +53,7 @@ namespace GALLANIX.MQ.Processor
 
             switch (activity.type)
             {
-                // This case sets the FILE_ADDED message ids. The CreateFile case below sets the
-                // FOLDER_CREATED ids, so the two are crossed relative to their type names.
-                case ApiMsg.EdgeActivityType.CreateFolder:
+                case ApiMsg.EdgeActivityType.CreateFile:
                     if (IsSummary)
                     {
                         summary_string_id = Convert.ToUInt32(EvEventManaged.CV_MSGS.CV_MSGS_ED_ACTIVITY_FILE_ADDED_SUMMARY);
@@ -80,7 +78,7 @@ namespace GALLANIX.MQ.Processor
                     }
                     break;
 
-                case ApiMsg.EdgeActivityType.CreateFile:
+                case ApiMsg.EdgeActivityType.CreateFolder:
                     if (IsSummary)
                     {
                         summary_string_id = Convert.ToUInt32(EvEventManaged.CV_MSGS.CV_MSGS_ED_ACTIVITY_FOLDER_CREATED_SUMMARY);
@@ -525,9 +523,7 @@ namespace GALLANIX.MQ.Processor
                         return EdgeDriveNotificationMsgTitleStrings.EDGE_ACTIVITY_CreateFiles_TITLE;
                     }
                     break;
-                // Rename maps to the folder titles and RenameFolder maps to the file titles, so
-                // the title text is crossed relative to the type names.
-                case ApiMsg.EdgeActivityType.Rename:
+                case ApiMsg.EdgeActivityType.RenameFolder:
                     if (option == ApiMsg.NotificationOption.Single)
                     {
                         return EdgeDriveNotificationMsgTitleStrings.EDGE_ACTIVITY_RenameFolder_TITLE;
@@ -537,7 +533,7 @@ namespace GALLANIX.MQ.Processor
                         return EdgeDriveNotificationMsgTitleStrings.EDGE_ACTIVITY_RenameFolders_TITLE;
                     }
                     break;
-                case ApiMsg.EdgeActivityType.RenameFolder:
+                case ApiMsg.EdgeActivityType.Rename:
                     if (option == ApiMsg.NotificationOption.Single)
                     {
                         return EdgeDriveNotificationMsgTitleStrings.EDGE_ACTIVITY_RenameFile_TITLE;

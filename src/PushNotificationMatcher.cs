@@ -124,10 +124,8 @@ namespace GALLANIX.MQ.Processor {
                     String destination = String.Format("Consumer.{0}.VirtualTopic.{1}", matcherId, topic.ToString());
                     subscriber = new QueueSubscriber(destination, ConnectionString, matcherId);
                     subscriber.OnMessageReceived += new QMessageReceivedDelegate(Subscriber_OnMessageReceived);
-                    // The mobile target set is recreated as an empty set on every setup. Anything
-                    // added to it before a reconnect is lost, so no mobile alerts go out until it
-                    // is filled again.
-                    targetMobileAppsForMatcher = new HashSet<ApiMsg.DM2ClientType>();
+                    // The mobile target set is created once and kept across reconnects.
+                    targetMobileAppsForMatcher = targetMobileAppsForMatcher ?? new HashSet<ApiMsg.DM2ClientType>();
                 }
                 else
                 {
@@ -393,6 +391,12 @@ namespace GALLANIX.MQ.Processor {
                             producerTopic = ProducerTopics.SERVICE_NOTIFIER;
                             break;
                         }
+                    case SubscriptionType.SUBTYPE_EDGE_AUDIT:
+                        {
+                            requiredMatcher = EdgeAuditQueueMatcher.Matcher;
+                            producerTopic = ProducerTopics.CVMQTOPIC_EDGE_AUDIT;
+                            break;
+                        }
                 }
 
                 /**
@@ -465,9 +469,7 @@ namespace GALLANIX.MQ.Processor {
                     }
                 case SubscriptionType.BLR:
                     {
-                        // Unlike InitializeMatcher, which uses BLRPushNotificationMatcher.Matcher,
-                        // BLR here resolves through the generic factory.
-                        requiredMatcher = GenericPushNotificationMatcherFactory.Factory.GetMatcher(ProducerTopics.BLR_NOTIFIER, t);
+                        requiredMatcher = BLRPushNotificationMatcher.Matcher;
                         break;
                     }
                 case SubscriptionType.LIVELOGS:
