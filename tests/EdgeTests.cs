@@ -42,6 +42,19 @@ namespace GALLANIX.MQ.Processor.Tests
             return new CVNotificationDetectectedData(LocalClientId).GetNotificationSummary().Where(s => s.shareId == shareId).SelectMany(s => s.detectedNotificationList).ToList();
         }
 
+        /// <summary>
+        /// The summary pass runs every two minutes from the start and deletes what it sends: wait
+        /// when one is near.
+        /// </summary>
+        private static void AvoidSummaryPass()
+        {
+            double sinceStart = (DateTime.UtcNow - ProgramFixture.StartedAt).TotalSeconds % 120;
+            if (sinceStart > 110 || sinceStart < 5)
+            {
+                Thread.Sleep(TimeSpan.FromSeconds((125 - sinceStart) % 120));
+            }
+        }
+
         [Fact]
         public void EdgeAndShareActivityRecordADetectedNotificationWithTheShareSubscribers()
         {
@@ -51,12 +64,7 @@ namespace GALLANIX.MQ.Processor.Tests
             int watching = Db.AddSubscription(Db.NewId(), SubscriptionType.acShareNotifyMsg, "<ApiMsg_NotificationFilter><filterIds><entityIds val=\"" + share + "\" /></filterIds></ApiMsg_NotificationFilter>");
             int elsewhere = Db.AddSubscription(Db.NewId(), SubscriptionType.acShareNotifyMsg, "<ApiMsg_NotificationFilter><filterIds><entityIds val=\"1\" /></filterIds></ApiMsg_NotificationFilter>");
             Db.AddMobileApp(mobileUser, DM2ClientType.IOS);
-            // The summary pass runs every two minutes from the start and deletes what it sends.
-            double sinceStart = (DateTime.UtcNow - ProgramFixture.StartedAt).TotalSeconds % 120;
-            if (sinceStart > 110 || sinceStart < 5)
-            {
-                Thread.Sleep(TimeSpan.FromSeconds((125 - sinceStart) % 120));
-            }
+            AvoidSummaryPass();
 
             PublishActivity(SubscriptionSubType.EDGE_ACTIVITY, new EdgeActivity { type = EdgeActivityType.CreateFile, shareId = share, userId = originator, fileName = "a.txt" });
             PublishActivity(SubscriptionSubType.EDGE_AUDIT, new EdgeAuditRequest { activityList = new List<EdgeActivity> { new EdgeActivity { type = EdgeActivityType.FileDelete, shareId = share, userId = originator, fileName = "b.txt" } } });
@@ -85,6 +93,7 @@ namespace GALLANIX.MQ.Processor.Tests
             using (var consoles = new Listener("REST_API_CLIENT.acShareNotifyMsg"))
             using (var mobiles = new Listener(MobilePushMsgCommunicator.MOBILE_PUSH_QUEUE, true))
             {
+                AvoidSummaryPass();
                 PublishActivity(SubscriptionSubType.EDGE_ACTIVITY, new EdgeActivity { type = EdgeActivityType.CreateFile, shareId = share, userId = originator, fileName = "a.txt" });
                 PublishActivity(SubscriptionSubType.EDGE_ACTIVITY, new EdgeActivity { type = EdgeActivityType.CreateFile, shareId = share, userId = originator, fileName = "b.txt" });
                 Assert.True(Wait.Until(() => Detected(share).Count == 2, 5));
