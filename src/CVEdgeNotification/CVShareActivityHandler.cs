@@ -14,6 +14,8 @@ namespace CVEdgeNotification
     public class CVShareActivityHandler
     {
         private readonly NotifierLogger logger = new NotifierLogger();
+        // One manager per handler, so the activities of one request share its subscription cache.
+        private readonly EdgeDriveSubscriptionManager subscriptionManager = new EdgeDriveSubscriptionManager();
 
         /// <summary>
         /// For a known share, records the activity with the share subscribers whose filter lists
@@ -34,7 +36,7 @@ namespace CVEdgeNotification
                 targetConsole = NotificationTargetConsoleType.BOTH,
                 opType = SubscriptionType.acShareNotifyMsg
             };
-            List<NotificationSubscription> subscriptions = new EdgeDriveSubscriptionManager()
+            List<NotificationSubscription> subscriptions = subscriptionManager
                 .GetSubscriptions(pushMessage, SubscriptionType.acShareNotifyMsg, false)
                 .Where(s => IsShareInFilter(s.filter, activity.shareId))
                 .Select(s => new NotificationSubscription()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -14,6 +15,8 @@ namespace XmlManagedMsg
     /// </summary>
     internal sealed class XmlMessageMember
     {
+        private static readonly ConcurrentDictionary<Type, List<XmlMessageMember>> membersByType = new ConcurrentDictionary<Type, List<XmlMessageMember>>();
+
         private readonly PropertyInfo memberProperty;
         private readonly FieldInfo memberField;
         private readonly XmlMessageMember flag;
@@ -68,9 +71,14 @@ namespace XmlManagedMsg
 
         /// <summary>
         /// The public instance fields and properties of the type, inherited ones included,
-        /// without indexers and without the is&lt;Name&gt;Set flags.
+        /// without indexers and without the is&lt;Name&gt;Set flags; found once per type.
         /// </summary>
         public static List<XmlMessageMember> GetMembers(Type type)
+        {
+            return membersByType.GetOrAdd(type, FindMembers);
+        }
+
+        private static List<XmlMessageMember> FindMembers(Type type)
         {
             var all = new Dictionary<string, MemberInfo>();
             IEnumerable<MemberInfo> found = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
