@@ -95,11 +95,11 @@ namespace GALLANIX.MQ.Processor
                         // other requests log the first activity in activityList.
                         if (edgeAuditRequest.isIndexOperation)
                         {
-                            var itemCount = edgeAuditRequest.indexRequest.indexItems.Count;
+                            var itemCount = edgeAuditRequest.indexRequest?.indexItems?.Count ?? 0;
                             var item = edgeAuditRequest.indexRequest?.indexItems?.FirstOrDefault();
 
-                            LogMessage(message.opType, message.subOpType, edgeAuditRequest.indexRequest.appId?.subclientId ?? 0, itemCount,
-                                item.guid, item.itemPath, edgeAuditRequest.opType.ToString(), edgeAuditRequest.sessionInfo?.userInfo?.userName);
+                            LogMessage(message.opType, message.subOpType, edgeAuditRequest.indexRequest?.appId?.subclientId ?? 0, itemCount,
+                                item?.guid, item?.itemPath, edgeAuditRequest.opType.ToString(), edgeAuditRequest.sessionInfo?.userInfo?.userName);
                         }
                         else
                         {
@@ -107,8 +107,8 @@ namespace GALLANIX.MQ.Processor
                             var itemCount = edgeAuditRequest.activityList?.Count ?? 0;
                             var firstActivity = edgeAuditRequest.activityList?.FirstOrDefault();
 
-                            LogMessage(message.opType, message.subOpType, firstActivity.appId, itemCount,
-                                firstActivity.itemGuid, firstActivity.itemPath, firstActivity.type.ToString(), edgeAuditRequest.sessionInfo?.userInfo?.userName);
+                            LogMessage(message.opType, message.subOpType, firstActivity?.appId ?? 0, itemCount,
+                                firstActivity?.itemGuid, firstActivity?.itemPath, firstActivity?.type.ToString(), edgeAuditRequest.sessionInfo?.userInfo?.userName);
                         }
 
                         new CVEdgeActivityHandler().ProcessEdgeActivity(edgeAuditRequest);

@@ -85,8 +85,7 @@ namespace GALLANIX.MQ.Processor
         }
 
         /// <summary>
-        /// Queues one pool work item, and its loop runs until StopNotificationProcessing is called
-        /// or an exception escapes.
+        /// Queues one pool work item, and its loop runs until StopNotificationProcessing is called.
         /// </summary>
         public static void InitializeNotificationProcessingThread()
         {
@@ -95,11 +94,12 @@ namespace GALLANIX.MQ.Processor
         }
 
         /// <summary>
-        /// The catch sits outside the while loop, so any exception that escapes a pass ends the
-        /// loop, and nothing in this class queues it again.
+        /// An exception that escapes a pass is logged and the loop starts again, so the next pass
+        /// still runs two minutes later.
         /// </summary>
         public void ProcessNotificationSummary(object state)
         {
+            while (!stopNotificationProcessing)
             try
             {
                 logger.DebugLvl("EdgeNotificationSummary::ProcessNotificationSummary", 1, "Started Processing notification summary ");
@@ -124,8 +124,8 @@ namespace GALLANIX.MQ.Processor
                     if (notificationSummaryList != null && notificationSummaryList.Count > 0)
                     {
                         // IDs are only gathered here and deleted after every summary is handled.
-                        // If sending throws, the loop ends before the delete, so those records
-                        // remain in the cache.
+                        // If sending throws, the pass ends before the delete, so those records
+                        // remain in the cache for the next pass.
                         var detectedNotificationIdsForDeletion = new List<int>();
                         // Oldest activity first, so shares that have waited longest are notified
                         // first.

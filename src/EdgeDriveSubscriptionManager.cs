@@ -22,6 +22,8 @@ namespace GALLANIX.MQ.Processor
         internal override List<NotifierSubscription> GetSubscriptions(PushMessage message, SubscriptionType subscriptionType, bool isLocalizationSupported)
         {
             List<NotifierSubscription> listSubscription = new List<NotifierSubscription>();
+            // The lookup holds the refresh lock, so a reload on another thread is never seen half done.
+            lock (lockObjForSubscriptionRef)
             try
             {
                 // The cache is refreshed before it is read so that subscriptions registered since

@@ -73,14 +73,14 @@ namespace GALLANIX.MQ.Processor
 
         
         /// <summary>
-        /// The message must carry a positive subscriptionId and decode to a response with at least
-        /// one log line. The payload is never rewritten here.
+        /// The message must carry this subscription's positive subscriptionId and decode to a
+        /// response with at least one log line. The payload is never rewritten here.
         /// </summary>
         protected bool DoesSubscriptionMatchPushMessage(ApiMsg.PushMessage message, NotifierSubscription subscription, ref string messageForPushNotification)
         {
             string methodName = "DoesSubscriptionMatchPushMessageForLiveLogs";
 
-            if (!message.issubscriptionIdSet || message.subscriptionId <= 0)
+            if (!message.issubscriptionIdSet || message.subscriptionId <= 0 || message.subscriptionId != subscription.subscriptionId)
             {
                 return false;
             }

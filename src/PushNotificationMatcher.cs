@@ -39,7 +39,9 @@ namespace GALLANIX.MQ.Processor {
 
         private ProducerTopics _topic { get; set; }
         private SubscriptionType _subscriptionType { get; set; }
-        protected AppMsg.CometContextType CometContextType { get; set; }
+        // Set for each message on the thread that sends it, so no other thread or message sees it.
+        private readonly System.Threading.ThreadLocal<AppMsg.CometContextType> cometContextType = new System.Threading.ThreadLocal<AppMsg.CometContextType>();
+        protected AppMsg.CometContextType CometContextType { get { return cometContextType.Value; } set { cometContextType.Value = value; } }
         protected HashSet<ApiMsg.DM2ClientType> targetMobileAppsForMatcher;
         internal bool isLocalizationSupported = false;
 
@@ -87,11 +89,11 @@ namespace GALLANIX.MQ.Processor {
             // reconnect. A null address differs from a non-null one.
             if (!String.Equals(url, ConnectionString, StringComparison.CurrentCultureIgnoreCase))
             {
-                String oldConnectionString = ConnectionString;
                 try
                 {
                     // ConnectionString is set before reconnecting so the log shows the new
-                    // address. If reconnecting throws, the catch puts the old value back.
+                    // address. If reconnecting throws, the catch clears it, since the old
+                    // subscriber may be closed already, so the next tick connects again.
                     ConnectionString = url;
                     logger.DebugLvl("PushNotificationMatcher::RefreshConnString", 2, "ActiveMQ Connection String Changed to : {0}", ConnectionString);
                     // The old subscriber is closed before a new one is built. SetupMQ replaces the
@@ -102,7 +104,7 @@ namespace GALLANIX.MQ.Processor {
                 catch (Exception e)
                 {
                     logger.LogException("PushNotificationMatcher::RefreshConnString", e);
-                    ConnectionString = oldConnectionString;
+                    ConnectionString = null;
                 }
             }
         }
@@ -266,9 +268,8 @@ namespace GALLANIX.MQ.Processor {
         protected void PrepareAndSendToConsumers(int clientId, string message, NotifierSubscription subscription)
         {
             int subscriptionId = subscription.subscriptionId;
-            // Only a non-DEFAULT IDPInfo type changes the flow. It sets CometContextType on this
-            // shared matcher, so the value stays set for later messages and for
-            // GetCommcellEntityForComet.
+            // Only a non-DEFAULT IDPInfo type changes the flow. It sets CometContextType for this
+            // message and GetCommcellEntityForComet; any other subscription sets it back to DEFAULT.
             if (subscription?.filter?.IDPInfo?.type != null && subscription?.filter?.IDPInfo?.type != AppMsg.CometContextType.DEFAULT)
             {
                 CometContextType = subscription.filter.IDPInfo.type;
@@ -277,6 +278,10 @@ namespace GALLANIX.MQ.Processor {
                     subscriptionId = subscription.filter.IDPInfo.IDPSubscriptionId;
                 }
                 ProcessCometContextPushMessage(ref message, subscription);
+            }
+            else
+            {
+                CometContextType = AppMsg.CometContextType.DEFAULT;
             }
             PushNotification msg = new PushNotification();
             msg.message = message;

@@ -23,7 +23,7 @@ namespace GALLANIX.MQ.Processor
         /// <summary>
         /// Lock object for subscription cache refresh
         /// </summary>
-        static object lockObjForSubscriptionRef = new object();
+        protected static object lockObjForSubscriptionRef = new object();
 
         /// <summary>
         /// Locking object for refresh interval initialization 
@@ -102,8 +102,7 @@ namespace GALLANIX.MQ.Processor
             bool isTerminationRequested = (watcherTerminationEvent != null) && watcherTerminationEvent.WaitOne(1);
             if (!isTerminationRequested)
             {
-                // This unlocked check lets callers inside the interval return without contending
-                // for the lock.
+                // Inside the interval this returns before the lock; lookups hold it already.
                 if ((DateTime.UtcNow - lastCacheUpdateTime).TotalSeconds <= cacheRefreshFreq)
                     return;
             }
@@ -118,8 +117,8 @@ namespace GALLANIX.MQ.Processor
                         return;
                 }
                 logger.DebugLvl("SubscriptionManager::RefreshSubscriptionCache", 4, "Refreshing user subscription cache");
-                // Both caches are cleared before the reload. Readers that do not take the lock can
-                // briefly see them empty or partly filled.
+                // Both caches are cleared before the reload. Readers take the same lock, so they
+                // never see them empty or partly filled.
                 subscriptionCache.Clear();
                 subscriptionIDKeyCache.Clear();
 
@@ -147,10 +146,19 @@ namespace GALLANIX.MQ.Processor
                             // subscriptions without a filter still get a non-null filter object.
                             sub.Subscription.Filter = "<ApiMsg_NotificationFilter />";
                         }
-                        // Malformed XML throws here, which ends the loop and skips the mobile load
-                        // for this cycle. The stamp below still delays the next attempt by a full
-                        // interval.
-                        var notificationFilter = GetNotificationFilterFromXElement(XElement.Parse(sub.Subscription.Filter));
+                        // Malformed XML skips only this subscription; the rest and the mobile
+                        // entries still load.
+                        XElement filterElement;
+                        try
+                        {
+                            filterElement = XElement.Parse(sub.Subscription.Filter);
+                        }
+                        catch (System.Xml.XmlException ex)
+                        {
+                            logger.LogException("SubscriptionManager::RefreshSubscriptionCache", ex);
+                            continue;
+                        }
+                        var notificationFilter = GetNotificationFilterFromXElement(filterElement);
                         if (!subscriptionCache.ContainsKey(sub.UserId))
                         {
                             subscriptionCache.TryAdd(sub.UserId, new ConcurrentDictionary<NotificationTargetConsoleType, ConcurrentBag<NotifierSubscription>>());
@@ -195,10 +203,10 @@ namespace GALLANIX.MQ.Processor
                     logger.DebugLvl("SubscriptionManager::RefreshSubscriptionCache", 1, "Error in retrieving subscriptions ");
                     logger.LogException("SubscriptionManager::RefreshSubscriptionCache", ex);
                 }                
+                // The timestamp is updated even after a failed load, so a database error leaves the
+                // cache empty until the next interval or signal.
+                lastCacheUpdateTime = DateTime.UtcNow;
             }
-            // The timestamp is updated even after a failed load, so a database error leaves the
-            // cache empty until the next interval or signal.
-            lastCacheUpdateTime = DateTime.UtcNow;
         }
 
         /// <summary>
@@ -280,6 +288,8 @@ namespace GALLANIX.MQ.Processor
             // The result is never null. Any error yields whatever was collected before the
             // exception.
             List<NotifierSubscription> subscription = new List<NotifierSubscription>();
+            // The lookup holds the refresh lock, so a reload on another thread is never seen half done.
+            lock (lockObjForSubscriptionRef)
             try
             {
                 // The cache is refreshed lazily on lookup and is throttled by the interval.
@@ -314,9 +324,9 @@ namespace GALLANIX.MQ.Processor
                 // check if localized message needs to be rendered
                 if (message.subscriptionId == 0 && isLocalizationSupported && subscription != null && subscription.Count > 0)
                 {
-                    // The locale filter applies to mobile entries as well, and those have no
-                    // locale set. A direct lookup by subscription id skips this filter.
-                    subscription = subscription.Where(x => x.locale == message.locale).ToList();
+                    // Mobile entries have no locale, so the locale filter keeps them. A direct
+                    // lookup by subscription id skips this filter.
+                    subscription = subscription.Where(x => x.locale == message.locale || x.targetConsoleType == NotificationTargetConsoleType.MobileApp).ToList();
                 }
             }
             catch (Exception ex)

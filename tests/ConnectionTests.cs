@@ -72,6 +72,18 @@ namespace GALLANIX.MQ.Processor.Tests
 
             check.Invoke(matcher, new object[] { null, null });
             Assert.Same(before, Matchers.Subscriber(matcher));
+            Environment.SetEnvironmentVariable("ActiveMQAddress", " ");
+            try
+            {
+                check.Invoke(matcher, new object[] { null, null });
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ActiveMQAddress", ProgramFixture.Address);
+            }
+            check.Invoke(matcher, new object[] { null, null });
+            before = Matchers.Subscriber(matcher);
+            Assert.True(((Connection)before.Connection).ITransport.IsConnected);
             Environment.SetEnvironmentVariable("ActiveMQAddress", "tcp://localhost:61613");
             try
             {

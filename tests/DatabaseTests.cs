@@ -15,6 +15,7 @@ namespace GALLANIX.MQ.Processor.Tests
         public void SubscriptionCacheJoinsSessionsAddsMobileAppsAndRefreshesAfterTheInterval()
         {
             int user = Db.NewId();
+            Db.AddSubscription(Db.NewId(), SubscriptionType.EVENTS, "<ApiMsg_NotificationFilter>");
             int rest = Db.AddSubscription(user, SubscriptionType.EVENTS, console: DM2ClientType.REST_UNAUTHENTICATED_API_CLIENT, locale: 1033);
             int web = Db.AddSubscription(user, SubscriptionType.EVENTS, console: DM2ClientType.WEB_APP);
             Db.AddSubscription(user, SubscriptionType.JOBS);
@@ -34,6 +35,8 @@ namespace GALLANIX.MQ.Processor.Tests
             Assert.Equal(web, direct.Single().subscriptionId);
             var localized = manager.GetSubscriptions(new PushMessage { userId = user, locale = 1033, targetConsole = NotificationTargetConsoleType.WebConsole }, SubscriptionType.EVENTS, true);
             Assert.Equal(rest, localized.Single().subscriptionId);
+            var localizedEverywhere = manager.GetSubscriptions(new PushMessage { userId = user, locale = 1033, targetConsole = NotificationTargetConsoleType.EveryConsole }, SubscriptionType.EVENTS, true);
+            Assert.Equal(new[] { rest, 0 }, localizedEverywhere.Select(s => s.subscriptionId).OrderByDescending(id => id));
 
             int added = Db.AddSubscription(user, SubscriptionType.EVENTS);
             var webOnly = new PushMessage { userId = user, targetConsole = NotificationTargetConsoleType.WebConsole };

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using ApiMsg;
@@ -44,15 +45,30 @@ namespace GALLANIX.MQ.Processor.Tests
 
         /// <summary>
         /// The summary pass runs every two minutes from the start and deletes what it sends: wait
-        /// when one is near.
+        /// when one is near, or when the next is a fifth, which meets the matchers' five-minute
+        /// address check.
         /// </summary>
         private static void AvoidSummaryPass()
         {
-            double sinceStart = (DateTime.UtcNow - ProgramFixture.StartedAt).TotalSeconds % 120;
-            if (sinceStart > 110 || sinceStart < 5)
+            double elapsed = (DateTime.UtcNow - ProgramFixture.StartedAt).TotalSeconds;
+            double sinceStart = elapsed % 120;
+            if (sinceStart > 110 || sinceStart < 5 || ((int)(elapsed / 120) + 1) % 5 == 0)
             {
                 Thread.Sleep(TimeSpan.FromSeconds((125 - sinceStart) % 120));
+                AvoidSummaryPass();
             }
+        }
+
+        /// <summary>
+        /// The broker is out of reach for the next summary pass.
+        /// </summary>
+        private static void FailNextSummaryPass()
+        {
+            double sinceStart = (DateTime.UtcNow - ProgramFixture.StartedAt).TotalSeconds % 120;
+            Thread.Sleep(TimeSpan.FromSeconds(Math.Max(0, 110 - sinceStart)));
+            Environment.SetEnvironmentVariable("ActiveMQAddress", "tcp://127.0.0.1:1");
+            Thread.Sleep(TimeSpan.FromSeconds(20));
+            Environment.SetEnvironmentVariable("ActiveMQAddress", ProgramFixture.Address);
         }
 
         [Fact]
@@ -65,13 +81,25 @@ namespace GALLANIX.MQ.Processor.Tests
             int elsewhere = Db.AddSubscription(Db.NewId(), SubscriptionType.acShareNotifyMsg, "<ApiMsg_NotificationFilter><filterIds><entityIds val=\"1\" /></filterIds></ApiMsg_NotificationFilter>");
             Db.AddMobileApp(mobileUser, DM2ClientType.IOS);
             AvoidSummaryPass();
+            var log = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(log);
+            try
+            {
+                PublishActivity(SubscriptionSubType.EDGE_AUDIT, new EdgeAuditRequest());
+                PublishActivity(SubscriptionSubType.CVFS_INDEXING, new EdgeAuditRequest { isIndexOperation = true, indexRequest = new EdgeIndexRequest() });
+                PublishActivity(SubscriptionSubType.EDGE_ACTIVITY, new EdgeActivity { type = EdgeActivityType.CreateFile, shareId = share, userId = originator, fileName = "a.txt" });
+                PublishActivity(SubscriptionSubType.EDGE_AUDIT, new EdgeAuditRequest { activityList = new List<EdgeActivity> { new EdgeActivity { type = EdgeActivityType.FileDelete, shareId = share, userId = originator, fileName = "b.txt" } } });
+                PublishActivity(SubscriptionSubType.CVFS_INDEXING, new EdgeAuditRequest { isIndexOperation = true, indexRequest = new EdgeIndexRequest { indexItems = new List<EdgeIndexItem> { new EdgeIndexItem { guid = "g" } } } });
 
-            PublishActivity(SubscriptionSubType.EDGE_ACTIVITY, new EdgeActivity { type = EdgeActivityType.CreateFile, shareId = share, userId = originator, fileName = "a.txt" });
-            PublishActivity(SubscriptionSubType.EDGE_AUDIT, new EdgeAuditRequest { activityList = new List<EdgeActivity> { new EdgeActivity { type = EdgeActivityType.FileDelete, shareId = share, userId = originator, fileName = "b.txt" } } });
-            PublishActivity(SubscriptionSubType.CVFS_INDEXING, new EdgeAuditRequest { isIndexOperation = true, indexRequest = new EdgeIndexRequest { indexItems = new List<EdgeIndexItem> { new EdgeIndexItem { guid = "g" } } } });
-
-            Assert.True(Wait.Until(() => Detected(share).Count == 2, 5));
-            Thread.Sleep(500);
+                Assert.True(Wait.Until(() => Detected(share).Count == 2, 5));
+                Thread.Sleep(500);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.DoesNotContain("EdgeAuditQueueMatcher::ProcessMQMessage", log.ToString());
             List<DetectedNotificationsInfo> detected = Detected(share);
             Assert.Equal(new[] { EdgeActivityType.CreateFile, EdgeActivityType.FileDelete }, detected.Select(d => d.edgeActivityType).OrderBy(t => t));
             foreach (DetectedNotificationsInfo notification in detected)
@@ -97,6 +125,7 @@ namespace GALLANIX.MQ.Processor.Tests
                 PublishActivity(SubscriptionSubType.EDGE_ACTIVITY, new EdgeActivity { type = EdgeActivityType.CreateFile, shareId = share, userId = originator, fileName = "a.txt" });
                 PublishActivity(SubscriptionSubType.EDGE_ACTIVITY, new EdgeActivity { type = EdgeActivityType.CreateFile, shareId = share, userId = originator, fileName = "b.txt" });
                 Assert.True(Wait.Until(() => Detected(share).Count == 2, 5));
+                FailNextSummaryPass();
 
                 var received = new List<PushNotification>();
                 Assert.True(Wait.Until(() =>

@@ -143,6 +143,7 @@ namespace GALLANIX.MQ.Processor.Tests
             using (var listener = new Listener("REST_API_CLIENT.LIVE_LOGS"))
             {
                 Listener.Publish(ProducerTopics.ACTIVITY_LIVELOGS, new PushMessage { userId = user, targetConsole = NotificationTargetConsoleType.WebConsole, messageStr = logs });
+                Listener.Publish(ProducerTopics.ACTIVITY_LIVELOGS, new PushMessage { userId = user, subscriptionId = Db.NewId(), targetConsole = NotificationTargetConsoleType.WebConsole, messageStr = logs });
                 Listener.Publish(ProducerTopics.ACTIVITY_LIVELOGS, new PushMessage { userId = user, subscriptionId = addressed, targetConsole = NotificationTargetConsoleType.WebConsole, messageStr = XMLEncoder.encode(new ReadLogFileResponse()) });
                 Listener.Publish(ProducerTopics.ACTIVITY_LIVELOGS, new PushMessage { userId = user, subscriptionId = addressed, targetConsole = NotificationTargetConsoleType.WebConsole, messageStr = logs });
 
@@ -190,9 +191,10 @@ namespace GALLANIX.MQ.Processor.Tests
         [Fact]
         public void CometServiceCommcellSubscriptionGetsItsPayloadStampedOnTheIdpBroker()
         {
-            int user = Db.NewId();
+            int user = Db.NewId(), other = Db.NewId();
             Db.AddSubscription(user, SubscriptionType.JOBS,
                 "<ApiMsg_NotificationFilter><IDPInfo type=\"SERVICE_COMMCELL\" IDPSubscriptionId=\"555\" IDPMQConnectionString=\"" + ProgramFixture.Address + "\"><ServiceCommcell commCellId=\"77\" commCellName=\"service\" /></IDPInfo></ApiMsg_NotificationFilter>");
+            int plain = Db.AddSubscription(other, SubscriptionType.JOBS, "<ApiMsg_NotificationFilter><IDPInfo type=\"DEFAULT\" IDPMQConnectionString=\"tcp://localhost:61613\" /></ApiMsg_NotificationFilter>");
             Db.WaitForCacheRefresh();
             var jobs = new JobListResponse { jobs = new List<Job> { NewJob(5, 3), new Job() } };
 
@@ -200,8 +202,11 @@ namespace GALLANIX.MQ.Processor.Tests
             {
                 Listener.Publish(ProducerTopics.JOBS, new PushMessage { userId = user, entityId = 1, targetConsole = NotificationTargetConsoleType.WebConsole, messageStr = XMLEncoder.encode(jobs) });
 
-                var received = listener.Collect().Single();
-                Assert.False(received.Properties.Keys.Contains("qClientId"));
+                Listener.Publish(ProducerTopics.JOBS, new PushMessage { userId = other, entityId = 1, targetConsole = NotificationTargetConsoleType.WebConsole, messageStr = XMLEncoder.encode(jobs) });
+
+                var messages = listener.Collect();
+                Assert.Equal(plain, int.Parse((string)messages.Single(m => m.Properties.Keys.Contains("qClientId")).Properties["qClientId"]));
+                var received = messages.Single(m => !m.Properties.Keys.Contains("qClientId"));
                 var notification = (PushNotification)XMLDecoder.ReadXml(received.Text, new PushNotification());
                 Assert.Equal(555, notification.subscription.subscriptionId);
                 JobSummary summary = ((JobListResponse)XMLDecoder.ReadXml(notification.message, new JobListResponse())).jobs.Single().jobSummary;
