@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GALLANIX.MQ.Base;
 using XmlManagedMsg;
-using SystemMsg = System;
 
 namespace GALLANIX.MQ.Processor
 {
@@ -41,7 +40,7 @@ namespace GALLANIX.MQ.Processor
                             {
                                 matcher = new EventPushNotificationMatcher();
                             }
-                            catch (SystemMsg.Exception ex)
+                            catch (Exception ex)
                             {
                                 matcher = null;
                                 new NotifierLogger().LogException("EventPushNotificationMatcher::Matcher",ex);

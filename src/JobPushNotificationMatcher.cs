@@ -4,8 +4,6 @@ using System.Linq;
 using GALLANIX.MQ.Base;
 using XmlManagedMsg;
 
-using SystemMsg = System;
-
 namespace GALLANIX.MQ.Processor
 {
     /// <summary>
@@ -38,7 +36,7 @@ namespace GALLANIX.MQ.Processor
                             {
                                 matcher = new JobPushNotificationMatcher(); 
                             }
-                            catch (SystemMsg.Exception ex)
+                            catch (Exception ex)
                             {
                                 matcher = null;
                                 new NotifierLogger().LogException("JobPushNotificationMatcher::Matcher",ex);

@@ -4,8 +4,6 @@ using System.Linq;
 using GALLANIX.MQ.Base;
 using XmlManagedMsg;
 
-using SystemMsg = System;
-
 
 namespace GALLANIX.MQ.Processor
 {
@@ -35,7 +33,7 @@ namespace GALLANIX.MQ.Processor
                             {
                                 matcher = new LiveLogsNotificationMatcher();
                             }
-                            catch (SystemMsg.Exception ex)
+                            catch (Exception ex)
                             {
                                 matcher = null;
                                 new NotifierLogger().LogException("EventPushNotificationMatcher::Matcher",ex);
