@@ -145,8 +145,8 @@ namespace GALLANIX.MQ.Processor
                                 var edgeActivityList = new List<EdgeActivity>();
                                 // Cannot be null here, because the check above ensured the list
                                 // has at least one entry.
-                                var notification1 = notificationSummary.detectedNotificationList.FirstOrDefault();
-                                var subscriberList = notification1.subscriptions;
+                                var firstNotification = notificationSummary.detectedNotificationList.FirstOrDefault();
+                                var subscriberList = firstNotification.subscriptions;
 
                                 // get item guid for this sharing.
                                 List<int> sharingIdsList = new List<int>();
@@ -174,15 +174,15 @@ namespace GALLANIX.MQ.Processor
                                 // The message header is built from the first activity only, with
                                 // the total record count passed in for the batch text.
                                 var shareNotificationMsg =
-                                  EdgeDriveNotificationHelper.GetShareNotificationMsg(edgeActivityList[0], notification1.shareName, true,
+                                  EdgeDriveNotificationHelper.GetShareNotificationMsg(edgeActivityList[0], firstNotification.shareName, true,
                                     notificationSummary.detectedNotificationList.Count);
                                 // add sharing specific data
                                 shareNotificationMsg.shareData = new ShareNotificationData()
                                 {
-                                    shareName = notification1.shareName,
-                                    shareId = notification1.shareId,
-                                    browseUrl = notification1.browseUrl,
-                                    activityType = notification1.edgeActivityType,
+                                    shareName = firstNotification.shareName,
+                                    shareId = firstNotification.shareId,
+                                    browseUrl = firstNotification.browseUrl,
+                                    activityType = firstNotification.edgeActivityType,
                                     activities = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(edgeActivityList, p => new ShareActivity()
                                     {
                                         fileName = p.fileName,
@@ -256,7 +256,7 @@ namespace GALLANIX.MQ.Processor
 
                                 // Process mobile subscription - Push requests to Mobile app
                                 ProcessMobileNotificationSummary(subscriberList, notificationSummary,
-                                  edgeActivityList, notification1, itemGUID);
+                                  edgeActivityList, firstNotification, itemGUID);
 
                             }
                         }
@@ -281,7 +281,7 @@ namespace GALLANIX.MQ.Processor
         /// Handles exactly the console types the desktop/web loop excludes (MAC, ICAP, IOS,
         /// ANDROID), so each subscriber is sent to by one path only.
         /// </summary>
-        private void ProcessMobileNotificationSummary(List<CVEdgeNotification.Model.NotificationSubscription> subscriberList, CVEdgeNotification.Model.NotificationSummary notificationSummary, List<EdgeActivity> activityList, CVEdgeNotification.Model.DetectedNotificationsInfo notification1, string itemGUID)
+        private void ProcessMobileNotificationSummary(List<CVEdgeNotification.Model.NotificationSubscription> subscriberList, CVEdgeNotification.Model.NotificationSummary notificationSummary, List<EdgeActivity> activityList, CVEdgeNotification.Model.DetectedNotificationsInfo firstNotification, string itemGUID)
         {
             try
             {
@@ -312,14 +312,14 @@ namespace GALLANIX.MQ.Processor
                         mobileDataPayload._type = SubscriptionType.acShareNotifyMsg;
                         // A new message object is built for each subscriber because its fields are
                         // changed below before encoding.
-                        mobileDataPayload.shareDataPayload = EdgeDriveNotificationHelper.GetShareNotificationMsg(activityList[0], notification1.shareName,
+                        mobileDataPayload.shareDataPayload = EdgeDriveNotificationHelper.GetShareNotificationMsg(activityList[0], firstNotification.shareName,
                             true, notificationSummary.detectedNotificationList.Count);
                         mobileDataPayload.shareDataPayload.shareData = new ShareNotificationData()
                         {
-                            shareName = notification1.shareName,
-                            shareId = notification1.shareId,
+                            shareName = firstNotification.shareName,
+                            shareId = firstNotification.shareId,
                             itemGuid = itemGUID,
-                            activityType = notification1.edgeActivityType,
+                            activityType = firstNotification.edgeActivityType,
                             activities = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(activityList, p => new ShareActivity()
                             {
                                 fileName = p.fileName,

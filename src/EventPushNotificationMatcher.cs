@@ -140,27 +140,27 @@ namespace GALLANIX.MQ.Processor
         /// </summary>
         protected override void ProcessCometContextPushMessage(ref string message, NotifierSubscription subscription)
         {
-            var commservIdToEntityMap = this.GetCommcellEntityForComet(subscription);
+            var commcellEntity = this.GetCommcellEntityForComet(subscription);
 
-            AppMsg.GetCommservEventsResp GetCommservEventsResp = new AppMsg.GetCommservEventsResp();
-            GetCommservEventsResp = (AppMsg.GetCommservEventsResp)XMLDecoder.ReadXml(message, GetCommservEventsResp);
+            AppMsg.GetCommservEventsResp commservEventsResp = new AppMsg.GetCommservEventsResp();
+            commservEventsResp = (AppMsg.GetCommservEventsResp)XMLDecoder.ReadXml(message, commservEventsResp);
 
 
-            GetCommservEventsResp?.commservEvents?.RemoveAll(x => x == null);
+            commservEventsResp?.commservEvents?.RemoveAll(x => x == null);
 
-            GetCommservEventsResp?.commservEvents?.ForEach(y =>
+            commservEventsResp?.commservEvents?.ForEach(y =>
                 {
                     // Events without a client entity get a new one, so that the id and name can be
                     // set on it.
-                    y.clientEntity = y.clientEntity ?? new CvEntitiesMsg.ClientEntity { commCellName = commservIdToEntityMap.commCellName};
-                    y.clientEntity.commCellId = commservIdToEntityMap.commCellId;
+                    y.clientEntity = y.clientEntity ?? new CvEntitiesMsg.ClientEntity { commCellName = commcellEntity.commCellName};
+                    y.clientEntity.commCellId = commcellEntity.commCellId;
 
-                    y.clientEntity.commCellName = string.IsNullOrWhiteSpace(y.clientEntity.commCellName) ? commservIdToEntityMap.commCellName : y.clientEntity.commCellName;
+                    y.clientEntity.commCellName = string.IsNullOrWhiteSpace(y.clientEntity.commCellName) ? commcellEntity.commCellName : y.clientEntity.commCellName;
 
                 }
             );
 
-            message = XMLEncoder.encode(GetCommservEventsResp);
+            message = XMLEncoder.encode(commservEventsResp);
         }
 
 

@@ -84,10 +84,10 @@ namespace GALLANIX.MQ.Processor
         {
             string methodName = "DoesSubscriptionMatchPushMessage";
             int msgEntityId = message.entityId;
-            bool isSubjsonsubscriptionIdAvailable = message.issubscriptionIdSet; // message from jobManger with subscriptionId, will not be considered for EntityIds but based on IDx5 filter conditions
+            bool isSubscriptionIdSet = message.issubscriptionIdSet; // message from jobManger with subscriptionId, will not be considered for EntityIds but based on IDx5 filter conditions
             // Messages that carry a positive subscriptionId skip the entity id check; all others
             // must list their entityId in a non-empty filter list.
-            if (!isSubjsonsubscriptionIdAvailable || (isSubjsonsubscriptionIdAvailable && message.subscriptionId <= 0))
+            if (!isSubscriptionIdSet || (isSubscriptionIdSet && message.subscriptionId <= 0))
             {
                 if (subscription.filter != null && subscription.filter.filterIds != null && subscription.filter.filterIds.entityIds != null &&
                                     subscription.filter.filterIds.entityIds.Count > 0 && !subscription.filter.filterIds.entityIds.Contains(msgEntityId)) //no match
@@ -127,7 +127,7 @@ namespace GALLANIX.MQ.Processor
                     {
                         JobManagerMsg.JobListResponse jobListResponse = new JobManagerMsg.JobListResponse();
                         XMLDecoder.ReadXml(messageForPushNotification, jobListResponse);
-                        var jobesListResponse = new JobManagerMsg.JobListResponse
+                        var matchingJobListResponse = new JobManagerMsg.JobListResponse
                         {
                             jobs = new List<JobManagerMsg.Job>()
                         }; 
@@ -151,15 +151,15 @@ namespace GALLANIX.MQ.Processor
                                         }
                                     }
 
-                                    jobesListResponse.jobs.Add(job);
+                                    matchingJobListResponse.jobs.Add(job);
                                 }
                             }
                             // Only the matching jobs are re-encoded. For example, five jobs with
                             // two matches are sent as a two-job list, and none matching means
                             // nothing is sent.
-                            if (jobesListResponse.jobs.Count() > 0)
+                            if (matchingJobListResponse.jobs.Count() > 0)
                             {
-                                messageForPushNotification = XMLEncoder.encode(jobesListResponse);
+                                messageForPushNotification = XMLEncoder.encode(matchingJobListResponse);
                                 logger.DebugLvl(methodName, 5, "Job list response [{0}] sent for subscription:[{1}]", messageForPushNotification, subscription.subscriptionId);
                             }
                             else //no match
@@ -188,7 +188,7 @@ namespace GALLANIX.MQ.Processor
         /// </summary>
         protected override void ProcessCometContextPushMessage(ref string message, NotifierSubscription subscription)
         {
-            var commservIdToEntityMap = this.GetCommcellEntityForComet(subscription);
+            var commcellEntity = this.GetCommcellEntityForComet(subscription);
 
             JobManagerMsg.JobListResponse jobListResponse = new JobManagerMsg.JobListResponse();
             jobListResponse = (JobManagerMsg.JobListResponse)XMLDecoder.ReadXml(message, jobListResponse);
@@ -197,9 +197,9 @@ namespace GALLANIX.MQ.Processor
             jobListResponse?.jobs?.RemoveAll(x => x == null || x.jobSummary == null);
             jobListResponse?.jobs?.ForEach(x =>
             {
-                x.jobSummary.commcellId = commservIdToEntityMap.commCellId;
+                x.jobSummary.commcellId = commcellEntity.commCellId;
 
-                x.jobSummary.commcellName = string.IsNullOrWhiteSpace(x.jobSummary.commcellName) ? commservIdToEntityMap.commCellName : x.jobSummary.commcellName;
+                x.jobSummary.commcellName = string.IsNullOrWhiteSpace(x.jobSummary.commcellName) ? commcellEntity.commCellName : x.jobSummary.commcellName;
             }
             );
 

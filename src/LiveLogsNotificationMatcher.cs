@@ -85,11 +85,11 @@ namespace GALLANIX.MQ.Processor
 
             try
             {
-                AppMsg.ReadLogFileResponse job = new AppMsg.ReadLogFileResponse();
-                XMLDecoder.ReadXml(messageForPushNotification, job);
+                AppMsg.ReadLogFileResponse logFileResponse = new AppMsg.ReadLogFileResponse();
+                XMLDecoder.ReadXml(messageForPushNotification, logFileResponse);
                 // islogsSet is checked first so that logs.Count is only read when the list was
                 // set.
-                if (job == null || !job.islogsSet || job.logs.Count == 0)
+                if (logFileResponse == null || !logFileResponse.islogsSet || logFileResponse.logs.Count == 0)
                 {
                     return false;
                 }

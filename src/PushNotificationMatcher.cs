@@ -26,7 +26,7 @@ namespace GALLANIX.MQ.Processor {
 
         //Since consumers do not provide their ttl, the matcher has to specify it.
         private const int DEFAULT_TIME_TO_LIVE = 10;//seconds
-        private const int CHECK_MODIFIED_CONNECTION_STING_TIME_INTERVAL = 300000;  // 5 minutes in miliseconds
+        private const int CHECK_MODIFIED_CONNECTION_STRING_TIME_INTERVAL = 300000;  // 5 minutes in miliseconds
 
         private string ConnectionString { get; set; }
         private Timer timer;
@@ -52,7 +52,7 @@ namespace GALLANIX.MQ.Processor {
             _subscriptionType = subscriptionType;
             // The timer fires every 300000 ms, which is 5 minutes. It is started only after the
             // first SetupMQ succeeds, because a failure there throws out of the constructor.
-            timer = new Timer(CHECK_MODIFIED_CONNECTION_STING_TIME_INTERVAL);
+            timer = new Timer(CHECK_MODIFIED_CONNECTION_STRING_TIME_INTERVAL);
             SetupMQ(_topic);
             CheckConnStringChanges();
         }

@@ -125,9 +125,9 @@ namespace GALLANIX.MQ.Processor
                         // check if subscription matches the client details
                         if (DoesSubscriptionMatchPushMessage(message, subscription, ref messageForPushNotification))
                         {
-                            int cliendId = subscription.qClientId;
+                            int clientId = subscription.qClientId;
                             logger.DebugLvl("ProcessMQMessageForServiceCommcellPropertiesList",5, "Preparing to send to subscription:[{0}], message [{1}]", subscription.subscriptionId, messageForPushNotification);
-                            PrepareAndSendToConsumers(cliendId, messageForPushNotification, subscription);
+                            PrepareAndSendToConsumers(clientId, messageForPushNotification, subscription);
                         }
                     }
                 }
@@ -141,7 +141,7 @@ namespace GALLANIX.MQ.Processor
 
         protected bool DoesSubscriptionMatchPushMessage(PushMessage message, NotifierSubscription subscription, ref string messageForPushNotification)
         {
-            string _FUNCTI = "DoesSubscriptionMatchPushMessageForServiceCommCell";
+            string methodName = "DoesSubscriptionMatchPushMessageForServiceCommCell";
             try
             {
                 // Deserialize messag
@@ -226,8 +226,8 @@ namespace GALLANIX.MQ.Processor
             }
             catch (Exception ex)
             {
-                logger.DebugLvl(_FUNCTI, 1, "Error in getting ServiceCommcellPropertiesList for subscription:[{0}]", subscription.subscriptionId);
-                logger.LogException(_FUNCTI, ex);
+                logger.DebugLvl(methodName, 1, "Error in getting ServiceCommcellPropertiesList for subscription:[{0}]", subscription.subscriptionId);
+                logger.LogException(methodName, ex);
                 // Any decode failure suppresses sending to this subscription. If subscription is
                 // null at this point, the log line itself throws.
                 return false;

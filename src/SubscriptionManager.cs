@@ -74,7 +74,7 @@ namespace GALLANIX.MQ.Processor
         {
             // The refresh interval is read from the global parameter once per process; later calls
             // skip the lookup.
-            UpdateCacheFreqInteval();
+            UpdateCacheFreqInterval();
             // The named event is looked up only until it is found; if it does not exist yet, the
             // lookup is retried on every call.
             if (watcherTerminationEvent == null)
@@ -216,14 +216,14 @@ namespace GALLANIX.MQ.Processor
         {
             // This returns null when the element is null. It returns a partly filled filter if
             // decoding throws after construction.
-            NotificationFilter notFilter = null;
+            NotificationFilter filter = null;
 
             if (xml != null)
             {
                 try
                 {
-                    notFilter = new NotificationFilter();
-                    XMLDecoder.ReadXml(xml.ToString(), notFilter);
+                    filter = new NotificationFilter();
+                    XMLDecoder.ReadXml(xml.ToString(), filter);
                 }
                 catch (Exception ex)
                 {
@@ -231,7 +231,7 @@ namespace GALLANIX.MQ.Processor
                 }
             }
 
-            return notFilter;
+            return filter;
         }
 
         /// <summary>
@@ -350,7 +350,7 @@ namespace GALLANIX.MQ.Processor
             return TMUtilDBContext.getGlobalParamValueString(key, null);
         }
 
-        private static void UpdateCacheFreqInteval()
+        private static void UpdateCacheFreqInterval()
         {
             // This unlocked check avoids the lock once the interval has been read; the check is
             // repeated under the lock.
@@ -382,15 +382,15 @@ namespace GALLANIX.MQ.Processor
                     {
                         cacheRefreshFreq = 30;
                     }
-                    logger.DebugLvl("UpdateCacheFreqInteval", 1, "Subscription refresh period set to [{0}]", cacheRefreshFreq);
+                    logger.DebugLvl("UpdateCacheFreqInterval", 1, "Subscription refresh period set to [{0}]", cacheRefreshFreq);
                     
                 }
                 catch (Exception ex)
                 {
                     cacheRefreshFreq = 30;
                     string message = string.Format("Exception in getting global param [{0}]. Using default value of [{1}] ", MQCacheRefreshFreqKey, cacheRefreshFreq);
-                    logger.DebugLvl("UpdateCacheFreqInteval", 1, message);
-                    logger.LogException("UpdateCacheFreqInteval", ex);
+                    logger.DebugLvl("UpdateCacheFreqInterval", 1, message);
+                    logger.LogException("UpdateCacheFreqInterval", ex);
                 }
             }
         }
