@@ -4,8 +4,6 @@ using System.Linq;
 
 namespace GALLANIX.MQ.Processor
 {
-    using System;
-    using System.Collections.Generic;
     using ApiMsg;
     using CvEntitiesMsg;
     using AppMgrCppSharp;

@@ -129,7 +129,7 @@ namespace GALLANIX.MQ.Processor
                         var detectedNotificationIdsForDeletion = new List<int>();
                         // Oldest activity first, so shares that have waited longest are notified
                         // first.
-                        notificationSummaryList = System.Linq.Enumerable.ToList(System.Linq.Enumerable.OrderBy(notificationSummaryList, o => o.minCreatedTime));
+                        notificationSummaryList = notificationSummaryList.OrderBy(o => o.minCreatedTime).ToList();
                         foreach (var notificationSummary in notificationSummaryList)
                         {
                             var itemGUID = string.Empty;
@@ -183,7 +183,7 @@ namespace GALLANIX.MQ.Processor
                                     shareId = firstNotification.shareId,
                                     browseUrl = firstNotification.browseUrl,
                                     activityType = firstNotification.edgeActivityType,
-                                    activities = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(edgeActivityList, p => new ShareActivity()
+                                    activities = edgeActivityList.Select(p => new ShareActivity()
                                     {
                                         fileName = p.fileName,
                                         itemGuid = p.itemGuid,
@@ -191,7 +191,7 @@ namespace GALLANIX.MQ.Processor
                                         userName = p.userName,
                                         created = p.createdTime,
                                         parentName = p.parentName
-                                    }))
+                                    }).ToList()
                                 };
 
                                 // The record IDs are added before any send. Failures in the mobile
@@ -199,7 +199,7 @@ namespace GALLANIX.MQ.Processor
                                 // do not keep these records from deletion.
                                 shareNotificationMsg.notificationOption = NotificationOption.BATCH_ACTIVITY_NOTIFICATION;
                                 // Collect IDs to delete from cache
-                                detectedNotificationIdsForDeletion.AddRange(System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(notificationSummary.detectedNotificationList, x => x._id)));
+                                detectedNotificationIdsForDeletion.AddRange(notificationSummary.detectedNotificationList.Select(x => x._id));
 
                                 // Send notification to all subscribers
                                 foreach (var notificationSubscriber in subscriberList)
@@ -320,12 +320,12 @@ namespace GALLANIX.MQ.Processor
                             shareId = firstNotification.shareId,
                             itemGuid = itemGUID,
                             activityType = firstNotification.edgeActivityType,
-                            activities = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(activityList, p => new ShareActivity()
+                            activities = activityList.Select(p => new ShareActivity()
                             {
                                 fileName = p.fileName,
                                 userDisplayName = p.userDisplayName,
                                 created = p.createdTime
-                            }))
+                            }).ToList()
                         };
 
                         // The order matters. messageStr must be copied into pushReqMsg.msgStr

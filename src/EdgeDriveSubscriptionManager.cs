@@ -6,10 +6,6 @@ using System.Linq;
 namespace GALLANIX.MQ.Processor
 {
     using ApiMsg;
-    using System;
-    using System.Collections.Concurrent;
-    using System.Collections.Generic;
-    using System.Linq;
 
     /// <summary>
     /// Subscription manager for Edge Drive Subscription.

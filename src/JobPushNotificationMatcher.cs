@@ -141,7 +141,7 @@ namespace GALLANIX.MQ.Processor
                                 // in the list. When a client filter is set, its subclient's
                                 // clientId must also equal the filter's, and jobs without a
                                 // subclient are dropped.
-                                if (!jobTypeFilterAvail || (job?.jobSummary != null && subscription.filter.jobNotificationFilter.jobTypeList.Contains((Int32)job.jobSummary.opType))) //either no jobType filters or job opType is filtered
+                                if (!jobTypeFilterAvail || (job?.jobSummary != null && subscription.filter.jobNotificationFilter.jobTypeList.Contains(job.jobSummary.opType))) //either no jobType filters or job opType is filtered
                                 {
                                     if (clientFilterAvail)
                                     {

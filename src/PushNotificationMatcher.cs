@@ -195,8 +195,6 @@ namespace GALLANIX.MQ.Processor {
             if (mobileSubscriptions != null && mobileSubscriptions.Count() > 0)
             {
                 {
-                    string messageStr = message.messageStr;
-
                     foreach (NotifierSubscription subscription in mobileSubscriptions)
                     {
                         // Only MOBILEAPP subscriptions whose app type is in
