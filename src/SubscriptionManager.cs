@@ -17,7 +17,7 @@ namespace GALLANIX.MQ.Processor
     /// </summary>
     class SubscriptionManager : MQMatcherService
     {
-        private EventWaitHandle watcherTerminationEvent;
+        private EventWaitHandle refreshEvent;
         private const string _EventName = "SubscriptionRefreshActionEvent";
 
         /// <summary>
@@ -54,9 +54,9 @@ namespace GALLANIX.MQ.Processor
         protected NotifierLogger logger  = new NotifierLogger();
 
         /// <summary>
-        /// Flag to indicate the cache has been updated in the current cycle
+        /// Flag to indicate the refresh interval has been read from the global parameter
         /// </summary>
-        static bool isCacheUpdated = false;
+        static bool isCacheRefreshFreqRead = false;
 
         /// <summary>
         /// Holds the minimum interval before refreshing the cache
@@ -77,7 +77,7 @@ namespace GALLANIX.MQ.Processor
             UpdateCacheFreqInterval();
             // The named event is looked up only until it is found; if it does not exist yet, the
             // lookup is retried on every call.
-            if (watcherTerminationEvent == null)
+            if (refreshEvent == null)
             {
                 StringBuilder eventName = new StringBuilder();
                 eventName.Append(_EventName);
@@ -86,21 +86,21 @@ namespace GALLANIX.MQ.Processor
                 {
                     // The event name is the fixed prefix followed by the subscription type, so
                     // each subscription type has its own refresh signal.
-                    EventWaitHandle.TryOpenExisting(eventName.ToString(), out watcherTerminationEvent);
+                    EventWaitHandle.TryOpenExisting(eventName.ToString(), out refreshEvent);
                 }
                 catch (WaitHandleCannotBeOpenedException)
                 {
-                    watcherTerminationEvent = null;
+                    refreshEvent = null;
                 }
                 catch (Exception)
                 {
-                    watcherTerminationEvent = null;
+                    refreshEvent = null;
                 }
             }
             // A signalled event forces a refresh even inside the interval. The 1 ms wait keeps the
             // check from blocking the message path.
-            bool isTerminationRequested = (watcherTerminationEvent != null) && watcherTerminationEvent.WaitOne(1);
-            if (!isTerminationRequested)
+            bool isRefreshRequested = (refreshEvent != null) && refreshEvent.WaitOne(1);
+            if (!isRefreshRequested)
             {
                 // Inside the interval this returns before the lock; lookups hold it already.
                 if ((DateTime.UtcNow - lastCacheUpdateTime).TotalSeconds <= cacheRefreshFreq)
@@ -111,7 +111,7 @@ namespace GALLANIX.MQ.Processor
             {                
                 // The interval is checked again under the lock so threads that queued behind a
                 // refresh do not repeat it.
-                if (!isTerminationRequested)
+                if (!isRefreshRequested)
                 {
                     if ((DateTime.UtcNow - lastCacheUpdateTime).TotalSeconds <= cacheRefreshFreq)
                         return;
@@ -354,18 +354,18 @@ namespace GALLANIX.MQ.Processor
         {
             // This unlocked check avoids the lock once the interval has been read; the check is
             // repeated under the lock.
-            if (isCacheUpdated)
+            if (isCacheRefreshFreqRead)
                 return;
 
             NotifierLogger logger = new NotifierLogger();
             lock (lockObjForRefreshInterval)
             {
-                if (isCacheUpdated)
+                if (isCacheRefreshFreqRead)
                     return;
                 
                 // The flag is set before the read, so a failure is not retried. The default stays
                 // in effect for the life of the process.
-                isCacheUpdated = true;
+                isCacheRefreshFreqRead = true;
                 string MQCacheRefreshFreqKey = "MQSubscriptionCacheRefreshFreq";
                 string val;
 
